@@ -15,6 +15,7 @@ namespace Kraken_Config
         [STAThread]
         static void Main(string[] args)
         {
+            new SquidConfigLoader();
         }
 
         public SquidConfigLoader()

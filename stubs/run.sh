@@ -1,0 +1,16 @@
+#!/bin/sh
+# Starts one part, PART = krakenConfig, clearSettings, SquidConfigLoader or redir, as it runs on
+# Windows: in the stand-in C: drive ($MACHINE_ROOT, else machine/ in this checkout; see machine.sh),
+# with the stand-ins for squid.exe, installutil.exe and ipconfig on PATH.
+# The web service is not started here: config installs it and the service manager runs it.
+here=$(cd "$(dirname "$0")/.." && pwd)
+part=$1
+shift
+export MACHINE_ROOT="${MACHINE_ROOT:-$here/machine}"
+"$here/stubs/machine.sh" "$MACHINE_ROOT" || exit 1
+# The parts write "<folder>\krakenConfig.xml" (one file name beside bin/) but DataSet.ReadXml reads
+# that path as a URI, bin/krakenConfig.xml: links in bin/ make the two one file (likewise log.xml).
+ln -sfn '../bin\krakenConfig.xml' "$here/bin/krakenConfig.xml"
+ln -sfn '../bin\log.xml' "$here/bin/log.xml"
+export PATH="$here/stubs/host:$PATH"
+cd "$MACHINE_ROOT" && exec mono "$here/bin/$part.exe" "$@"

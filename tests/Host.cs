@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Kraken_Config.Tests {
+	/// <summary>
+	/// Runs each test body in a child process, "mono KrakenConfig.Tests.exe Class.Method", so that
+	/// Application.StartupPath is this output folder (beside the parts' own copies), as it is for a
+	/// part started from its folder; in the test host it would be the SDK's folder. The child runs
+	/// in a fresh stand-in C: drive with the host stand-ins on PATH, answers the message boxes that
+	/// the code shows, and the parent stops every service that the test left running.
+	/// </summary>
+	public static class Host {
+		public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
+		public static readonly string Repo = Path.GetFullPath(Path.Combine(Bin, "../.."));
+		public static string Root => Environment.GetEnvironmentVariable("MACHINE_ROOT");
+		// The files that every part reads beside its folder (Mono takes the backslash literally).
+		public static readonly string ConfigXml = Bin + "\\krakenConfig.xml";
+		public static readonly string LogXml = Bin + "\\log.xml";
+		public static readonly List<string> Messages = new List<string>();
+
+		static int Main(string[] args) {
+			string[] name = args[0].Split('.');
+			Type type = typeof(Host).Assembly.GetType("Kraken_Config.Tests." + name[0]);
+			new Thread(AnswerMessageBoxes) { IsBackground = true }.Start();
+			try {
+				type.GetMethod(name[1]).Invoke(Activator.CreateInstance(type), null);
+				return 0;
+			} catch (TargetInvocationException e) {
+				Console.WriteLine(e.InnerException);
+				return 1;
+			} finally {
+				Console.Out.Flush();
+			}
+		}
+
+		/// <summary>Runs body in the child; in the test host, starts the child and checks it passed.</summary>
+		public static void Run(Action body, bool squidFiles = true, [CallerMemberName] string test = "", [CallerFilePath] string file = "") {
+			if (Environment.GetEnvironmentVariable("KRAKEN_TEST_CHILD") != null) {
+				body();
+				return;
+			}
+			string root = Path.Combine(Path.GetTempPath(), "kraken-tests", test);
+			if (Directory.Exists(root))
+				Sh("rm -rf '" + root + "'");
+			Directory.CreateDirectory(root);
+			File.Delete(ConfigXml);
+			File.Delete(LogXml);
+			// As stubs/run.sh does for bin/: DataSet.ReadXml reads "bin\\krakenConfig.xml" as bin/krakenConfig.xml.
+			Sh("ln -sfn '../bin\\krakenConfig.xml' '" + Bin + "/krakenConfig.xml'; ln -sfn '../bin\\log.xml' '" + Bin + "/log.xml'");
+			Sh("'" + Repo + "/stubs/machine.sh' '" + root + "'" + (squidFiles ? " --squid" : ""));
+			ProcessStartInfo info = new ProcessStartInfo("mono", "--debug '" + Path.Combine(Bin, "KrakenConfig.Tests.exe") + "' " + Path.GetFileNameWithoutExtension(file) + "." + test);
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			info.WorkingDirectory = root;
+			info.EnvironmentVariables["KRAKEN_TEST_CHILD"] = "1";
+			info.EnvironmentVariables["MACHINE_ROOT"] = root;
+			info.EnvironmentVariables["PATH"] = Repo + "/stubs/host:" + Environment.GetEnvironmentVariable("PATH");
+			// Nothing may leave loopback: web requests go to a proxy port where nothing listens,
+			// unless a test starts the update-server stand-in there.
+			info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:8089/";
+			string output = "";
+			try {
+				using (Process child = Process.Start(info)) {
+					output = child.StandardOutput.ReadToEnd();
+					if (!child.WaitForExit(600000))
+						child.Kill();
+					Assert.True(child.ExitCode == 0, output);
+				}
+			} finally {
+				// Every service that the test left running is stopped.
+				Sh("for p in '" + root + "'/services/*/pid; do kill $(cat \"$p\") 2>/dev/null; done; sleep 1; true");
+			}
+		}
+
+		public static string Sh(string command) {
+			ProcessStartInfo info = new ProcessStartInfo("/bin/sh", "-c \"" + command.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			using (Process p = Process.Start(info)) {
+				string output = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				return output;
+			}
+		}
+
+		// Closes each message box as a user would with its first button, and records its text.
+		static void AnswerMessageBoxes() {
+			while (true) {
+				Thread.Sleep(100);
+				foreach (Form form in Forms()) {
+					if (form.GetType().Name != "MessageBoxForm" || !form.Visible)
+						continue;
+					string text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+					Button[] buttons = (Button[])form.GetType().GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+					lock (Messages)
+						Messages.Add(text);
+					Console.WriteLine("MessageBox: " + text);
+					try {
+						form.Invoke(new Action(() => { if (buttons[0] != null) buttons[0].PerformClick(); else form.Close(); }));
+					} catch (Exception) {
+					}
+				}
+			}
+		}
+
+		public static Form[] Forms() {
+			try {
+				System.Collections.Generic.List<Form> forms = new System.Collections.Generic.List<Form>();
+				foreach (Form form in Application.OpenForms)
+					forms.Add(form);
+				return forms.ToArray();
+			} catch (Exception) {
+				return new Form[0];
+			}
+		}
+
+		/// <summary>Waits up to a minute for condition.</summary>
+		public static void WaitFor(Func<bool> condition, string what, int seconds = 60) {
+			for (int i = 0; i < seconds * 10; i++) {
+				if (condition())
+					return;
+				Thread.Sleep(100);
+			}
+			throw new TimeoutException("Timed out waiting for " + what);
+		}
+
+		public static T WaitForForm<T>() where T : Form {
+			T found = null;
+			WaitFor(() => (found = (T)Array.Find(Forms(), f => f is T && f.Visible)) != null, typeof(T).Name);
+			return found;
+		}
+
+		public static bool Said(string text) {
+			lock (Messages)
+				return Messages.Exists(m => m.Contains(text));
+		}
+
+		/// <summary>Starts work on a new UI thread, as a program's Main would.</summary>
+		public static Thread Ui(Action work) {
+			Thread t = new Thread(() => work());
+			t.SetApartmentState(ApartmentState.STA);
+			t.IsBackground = true;
+			t.Start();
+			return t;
+		}
+
+		// A control's private field, read on its form's thread.
+		public static T Field<T>(object owner, string name) {
+			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+		}
+
+		public static void On(Control control, Action action) {
+			control.Invoke(action);
+		}
+
+		public static void Click(Form form, string button) {
+			On(form, () => Field<Button>(form, button).PerformClick());
+		}
+	}
+}
