@@ -3,7 +3,7 @@
 // a folder services/<display name>/ under the machine root ($MACHINE_ROOT, else the current
 // directory) holding "command" (the command line that runs it) and "folder" (where it runs);
 // the squid.exe and installutil.exe stand-ins write them. Start runs the command in the
-// background and records its process in "pid" (its output goes to "log"); the service is Running
+// background, detached, and records its process in "pid" (its output goes to "log"); the service is Running
 // while that process lives and Stopped otherwise; Stop ends it with SIGTERM.
 using System.Diagnostics;
 using System.IO;
@@ -62,13 +62,14 @@ namespace System.ServiceProcess
 		{
 			if (Pid() > 0)
 				throw new InvalidOperationException("Cannot start service " + DisplayName + ": it is already running.");
+			// The command runs detached (its parent shell ends at once), so it is no child of this
+			// program: Mono would name its own children after the file it started.
 			ProcessStartInfo info = new ProcessStartInfo("/bin/sh",
-				"-c \"exec </dev/null >>\\\"$1\\\" 2>&1; eval \\\"exec $(cat \\\"$0\\\")\\\"\" \"" +
-				Path.Combine(dir, "command") + "\" \"" + Path.Combine(dir, "log") + "\"");
+				"-c \"(exec </dev/null >>\\\"$1\\\" 2>&1; eval \\\"exec $(cat \\\"$0\\\")\\\") & echo $! >\\\"$2\\\"\" \"" +
+				Path.Combine(dir, "command") + "\" \"" + Path.Combine(dir, "log") + "\" \"" + Path.Combine(dir, "pid") + "\"");
 			info.UseShellExecute = false;
 			info.WorkingDirectory = File.ReadAllText(Path.Combine(dir, "folder")).Trim();
-			Process process = Process.Start(info);
-			File.WriteAllText(Path.Combine(dir, "pid"), process.Id.ToString());
+			Process.Start(info).WaitForExit();
 			status = null;
 		}
 

@@ -777,12 +777,17 @@ namespace Kraken_Config {
 				sr = new StringReader(strRetPage);
 				line = "";
 				active_requests.Rows.Clear();
+				// The reply's HTTP headers, up to the first empty line, hold a "Connection" line
+				// of their own, so they are skipped.
+				while ((line = sr.ReadLine()) != null && line != "") {
+				}
 				while ((line = sr.ReadLine()) != null) {
 					if (line != "") {
 						line = line.Trim();
 						// Each active request is a block. The ID is on the "Connection" line, the
-						// peer is 4 lines further, the URI 4 lines after that, and the cache
-						// status on the next line. Any exception leaves the table partly filled,
+						// peer is 4 lines further, the URI on the next line that starts with "uri"
+						// (squid 2.x has a "defer" line before it, later versions not), and the
+						// cache status on the next line. Any exception leaves the table partly filled,
 						// because the outer catch ignores it.
 						if (line.StartsWith("Connection")) {
 							DataRow dr = active_requests.NewRow();
@@ -795,10 +800,8 @@ namespace Kraken_Config {
 							line = line.Trim();
 							temp = line.Split(' ');
 							dr["Peer"] = temp[1];
-							line = sr.ReadLine();
-							line = sr.ReadLine();
-							line = sr.ReadLine();
-							line = sr.ReadLine();
+							while (!(line = sr.ReadLine()).Trim().StartsWith("uri ")) {
+							}
 							line = line.Trim();
 							temp = line.Split(' ');
 							dr["URI"] = temp[1];

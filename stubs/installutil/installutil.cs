@@ -29,7 +29,7 @@ class InstallUtil
 				ServiceInstaller service = installer as ServiceInstaller;
 				if (service == null)
 					continue;
-				string name = service.DisplayName == "" ? service.ServiceName : service.DisplayName;
+				string name = string.IsNullOrEmpty(service.DisplayName) ? service.ServiceName : service.DisplayName;
 				string dir = Path.Combine(root, "services", name);
 				if (uninstall)
 				{
