@@ -10,7 +10,7 @@ export MACHINE_ROOT="${MACHINE_ROOT:-$here/machine}"
 "$here/stubs/machine.sh" "$MACHINE_ROOT" || exit 1
 # The parts write "<folder>\krakenConfig.xml" (one file name beside bin/) but DataSet.ReadXml reads
 # that path as a URI, bin/krakenConfig.xml: links in bin/ make the two one file (likewise log.xml).
-ln -sfn '../bin\krakenConfig.xml' "$here/bin/krakenConfig.xml"
-ln -sfn '../bin\log.xml' "$here/bin/log.xml"
+[ -L "$here/bin/krakenConfig.xml" ] || ln -s '../bin\krakenConfig.xml' "$here/bin/krakenConfig.xml"
+[ -L "$here/bin/log.xml" ] || ln -s '../bin\log.xml' "$here/bin/log.xml"
 export PATH="$here/stubs/host:$PATH"
 cd "$MACHINE_ROOT" && exec mono "$here/bin/$part.exe" "$@"

@@ -77,7 +77,7 @@ namespace Kraken_Config.Tests {
 				}
 			} finally {
 				// Every service that the test left running is stopped.
-				Sh("for p in '" + root + "'/services/*/pid; do kill $(cat \"$p\") 2>/dev/null; done; sleep 1; true");
+				Sh("for p in '" + root + "'/services/*/pid; do kill $(cat \"$p\") 2>/dev/null && while grep -qv '^[^)]*) Z' /proc/$(cat \"$p\")/stat 2>/dev/null; do sleep 0.2; done; done; true");
 			}
 		}
 
