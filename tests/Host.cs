@@ -163,7 +163,29 @@ namespace Kraken_Config.Tests {
 		}
 
 		public static void Click(Form form, string button) {
-			On(form, () => Field<Button>(form, button).PerformClick());
+			On(form, () => Show(Field<Button>(form, button)).PerformClick());
+		}
+
+		// Clicks a button that opens a dialog, without waiting for it.
+		public static void ClickAsync(Form form, string button) {
+			form.BeginInvoke(new Action(() => Show(Field<Button>(form, button)).PerformClick()));
+		}
+
+		// Brings forward the tab that holds control, as a user does before using it.
+		static T Show<T>(T control) where T : Control {
+			if (control.Parent is TabPage page && page.Parent is TabControl tabs && tabs.Appearance == TabAppearance.Normal)
+				tabs.SelectedTab = page;
+			return control;
+		}
+
+		public static void Set<T>(Form form, string control, Action<T> change) where T : Control {
+			On(form, () => change(Show(Field<T>(form, control))));
+		}
+
+		public static R Get<T, R>(Form form, string control, Func<T, R> read) where T : Control {
+			R result = default(R);
+			On(form, () => result = read(Field<T>(form, control)));
+			return result;
 		}
 	}
 }

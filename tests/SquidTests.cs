@@ -23,7 +23,7 @@ namespace Kraken_Config.Tests {
 			});
 			for (int page = 0; page < 5; page++)
 				Host.Click(wizard, "cmdNext");
-			Host.WaitFor(() => Host.Said("Setup Complete"), "the setup to complete", 120);
+			Host.WaitFor(() => Host.Get<Button, bool>(wizard, "cmdNext", b => b.Text == "Close" && b.Enabled), "the setup to complete", 120);
 			Host.Click(wizard, "cmdNext");
 			Host.WaitFor(() => conf != null, "the configuration", 120);
 			return conf;

@@ -312,7 +312,8 @@ namespace Kraken_Config {
 								values = "";
 								while (j < lines.Length && lines[j] != "#") {
 									if (lines[j] != "") {
-										values += lines[j] + aclSplitChar;
+										// Space-separated, as squid reads them and as setup stores them.
+										values += (values == "" ? "" : " ") + lines[j];
 									}
 									j++;
 								}
@@ -324,12 +325,15 @@ namespace Kraken_Config {
 								squidConfigCurrent.Tables["squidConfACLs"].Rows.Add(dr);
 								break;
 							case "dns_nameservers":
-								// Servers are read until the first empty token, joined with "_",
-								// and written to column 1, which is dns_nameservers.
+								// Servers are read past empty tokens, joined with spaces as the
+								// network settings keep them, and written to column 1, which is
+								// dns_nameservers.
 								j = 1;
 								string DNSs = "";
-								while (j < lines.Length && lines[j] != "") {
-									DNSs += lines[j] + "_";
+								while (j < lines.Length) {
+									if (lines[j] != "") {
+										DNSs += lines[j] + " ";
+									}
 									j++;
 								}
 								squidConfigCurrent.Tables["squidConfConfig"].Rows[0][1] = DNSs;

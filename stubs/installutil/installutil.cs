@@ -44,7 +44,10 @@ class InstallUtil
 					Process.Start("ln", "-s /usr/lib/mono/4.5/mono-service.exe \"" + host + "\"").WaitForExit();
 				Directory.CreateDirectory(dir);
 				File.WriteAllText(Path.Combine(dir, "folder"), root + "\n");
-				File.WriteAllText(Path.Combine(dir, "command"), "env MONO_MANAGED_WATCHER=1 mono '" + host + "' '-l:" + Path.Combine(dir, "lock") + "' '" + exe + "'\n");
+				// mono-service will not start while its lock file is there, which a service stopped
+				// before it set up its signal handling leaves behind.
+				File.WriteAllText(Path.Combine(dir, "command"), "sh -c 'rm -f \"$1\"; exec env MONO_MANAGED_WATCHER=1 mono \"$0\" \"-l:$1\" \"$2\"' '" +
+					host + "' '" + Path.Combine(dir, "lock") + "' '" + exe + "'\n");
 				Console.WriteLine("Installed service " + name);
 			}
 		}
