@@ -38,8 +38,26 @@ namespace Kraken_Config.Tests {
 				Console.WriteLine(e.InnerException);
 				return 1;
 			} finally {
+				foreach (Process server in Servers)
+					if (!server.HasExited)
+						server.Kill();
 				Console.Out.Flush();
 			}
+		}
+
+		static readonly List<Process> Servers = new List<Process>();
+
+		/// <summary>Starts a stand-in server of stubs/ for the rest of the test, once it listens on port.</summary>
+		public static Process Serve(string script, int port, string args = "") {
+			ProcessStartInfo info = new ProcessStartInfo("python3", "'" + Path.Combine(Repo, "stubs", script) + "' " + args);
+			info.UseShellExecute = false;
+			info.RedirectStandardError = true;
+			Process server = Process.Start(info);
+			server.ErrorDataReceived += (s, e) => { };
+			server.BeginErrorReadLine();
+			Servers.Add(server);
+			WaitFor(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", port).Close(); return true; } catch (Exception) { return false; } }, script);
+			return server;
 		}
 
 		/// <summary>Runs body in the child; in the test host, starts the child and checks it passed.</summary>
