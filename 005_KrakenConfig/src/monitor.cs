@@ -74,8 +74,13 @@ namespace Kraken_Config
 
 			if (File.Exists(Application.StartupPath + "\\log.xml"))
 				log.ReadXml(Application.StartupPath + "\\log.xml");
-			else
-				log.Tables["warnings"].Rows.Add(new string[] { });
+
+			if (log.Tables["warnings"].Rows.Count == 0)
+			{
+				DataRow row = log.Tables["warnings"].NewRow();
+				row["warnedDNS"] = "false";
+				log.Tables["warnings"].Rows.Add(row);
+			}
 
 			firstLine = log.Tables["warnings"].Rows[0]["firstLine"].ToString();
 			if (log.Tables["warnings"].Rows[0]["firstLine"].ToString() != "")
@@ -86,13 +91,6 @@ namespace Kraken_Config
 			string[] blockedLog = new string[squidConfigCurrent.Tables["squidConfBlockedList"].Rows.Count];
 			for (int i = 0; i < squidConfigCurrent.Tables["squidConfBlockedList"].Rows.Count; i++)
 				blockedLog[i] = squidConfigCurrent.Tables["squidConfBlockedList"].Rows[i]["uri"].ToString();
-
-			if (log.Tables["warnings"].Rows.Count == 0)
-			{
-				DataRow row = log.Tables["warnings"].NewRow();
-				row["warnedDNS"] = "false";
-				log.Tables["warnings"].Rows.Add(row);
-			}
 
 
 			while (shutVal)
@@ -388,7 +386,6 @@ namespace Kraken_Config
 				{
 					file.ReadLine();
 				}
-				contents = file.ReadLine();
 			}
 			else
 			{
