@@ -18,4 +18,5 @@ export PATH="$here/stubs/host:$PATH"
 export http_proxy="${http_proxy:-http://127.0.0.1:8089/}"
 python3 "$here/stubs/update-server.py" >/dev/null 2>&1 &
 python3 "$here/stubs/smtp-server.py" "$MACHINE_ROOT/mail" >/dev/null 2>&1 &
+sleep 1
 cd "$MACHINE_ROOT" && exec mono "$here/bin/$part.exe" "$@"
