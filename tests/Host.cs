@@ -171,7 +171,7 @@ namespace Kraken_Config.Tests {
 			return t;
 		}
 
-		// A control's private field, read on its form's thread.
+		// A form's private field (a control, or a value that the form keeps).
 		public static T Field<T>(object owner, string name) {
 			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
 		}
