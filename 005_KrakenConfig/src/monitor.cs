@@ -122,7 +122,17 @@ namespace Kraken_Config
 				}
 
 
-				if (log.Tables["warnings"].Rows[0]["warnedDNS"].ToString() == "false" && checkDNS())
+				// checkDNS asks squid, which is not listening while it restarts: that pass has
+				// nothing to check, and the monitor goes on.
+				bool dnsFailing = false;
+				try
+				{
+					dnsFailing = log.Tables["warnings"].Rows[0]["warnedDNS"].ToString() == "false" && checkDNS();
+				}
+				catch
+				{
+				}
+				if (dnsFailing)
 				{
 					DataRow row = log.Tables["tmpLog"].NewRow();
 					row["title"] = "DNS failure rate has hit 85%";
