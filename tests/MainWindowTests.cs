@@ -156,7 +156,13 @@ namespace Kraken_Config.Tests {
 			Assert.Contains("<emailAddress>alerts@example.test</emailAddress>", saved);
 			Assert.Contains("<realTimeEmail>True</realTimeEmail>", saved);
 			Host.WaitFor(() => File.Exists(Host.LogXml) && File.ReadAllText(Host.LogXml).Contains("<log>"), "the monitor's first log");
-			Host.Set<TabControl>(main, "tabControl", t => t.SelectedIndex = 0);
+			// The titles are read when the tab is shown; the monitor may be rewriting the file then.
+			int titles = 0;
+			Host.WaitFor(() => {
+				Host.Set<TabControl>(main, "tabControl", t => t.SelectedIndex = 0);
+				Host.Set<ListBox>(main, "lbxLog", l => titles = l.Items.Count);
+				return titles > 0;
+			}, "the log titles");
 			Select(main, "lbxLog", 0);
 			Assert.Equal("You do not currently have a license installed", Items(main, "lbxLog")[0]);
 			Host.ClickAsync(main, "cmdViewLog");
