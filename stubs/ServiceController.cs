@@ -70,7 +70,7 @@ namespace System.ServiceProcess
 			info.UseShellExecute = false;
 			info.WorkingDirectory = File.ReadAllText(Path.Combine(dir, "folder")).Trim();
 			Process.Start(info).WaitForExit();
-			status = null;
+			Refresh();
 		}
 
 		public void Stop()
@@ -79,7 +79,7 @@ namespace System.ServiceProcess
 			if (pid == 0)
 				throw new InvalidOperationException("Cannot stop service " + DisplayName + ": it is not running.");
 			kill(pid, 15);
-			status = null;
+			Refresh();
 		}
 
 		public void WaitForStatus(ServiceControllerStatus desiredStatus)

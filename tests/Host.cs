@@ -21,7 +21,6 @@ namespace Kraken_Config.Tests {
 	public static class Host {
 		public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
 		public static readonly string Repo = Path.GetFullPath(Path.Combine(Bin, "../.."));
-		public static string Root => Environment.GetEnvironmentVariable("MACHINE_ROOT");
 		// The files that every part reads beside its folder (Mono takes the backslash literally).
 		public static readonly string ConfigXml = Bin + "\\krakenConfig.xml";
 		public static readonly string LogXml = Bin + "\\log.xml";
