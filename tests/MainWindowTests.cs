@@ -53,26 +53,36 @@ namespace Kraken_Config.Tests {
 		[Fact]
 		public void AccessTabAddsMovesEditsAndDeletesARule() => Host.Run(() => {
 			frmMain main = Open(out config conf);
-			Host.Set<ComboBox>(main, "cboType", c => c.Text = "dstdomain");
-			Type(main, "txtValues", ".example.test");
-			Host.Set<CheckBox>(main, "chbxAllow", c => c.Checked = true);
-			Type(main, "txtComment", "tests");
-			Host.Click(main, "cmdAdd");
-			Assert.Equal(new[] { "kraken-config-ACL0 - tests", "localnetwork0 - " }, Items(main, "lbxRules"));
+			// A Configuration apply turns the wizard's http_access lines into plain lines.
+			Type(main, "txtConfig", Host.Get<TextBox, string>(main, "txtConfig", t => t.Text).Replace("visible_hostname proxy1", "visible_hostname proxy2"));
+			Host.Click(main, "cmdApplyConfig");
+			foreach (string[] rule in new[] { new[] { "src", "10.1.0.0/16", "lab" }, new[] { "dstdomain", ".example.org", "no-org" } }) {
+				Host.Set<ComboBox>(main, "cboType", c => c.Text = rule[0]);
+				Type(main, "txtValues", rule[1]);
+				Host.Set<CheckBox>(main, "chbxAllow", c => c.Checked = rule[2] == "lab");
+				Type(main, "txtComment", rule[2]);
+				Host.Click(main, "cmdAdd");
+			}
+			Assert.Equal(new[] { "kraken-config-ACL1 - no-org", "kraken-config-ACL0 - lab" }, Items(main, "lbxRules"));
 			Select(main, "lbxRules", 1);
 			Host.Click(main, "cmdUp");
-			Assert.Equal(new[] { "localnetwork0 - ", "kraken-config-ACL0 - tests" }, Items(main, "lbxRules"));
+			Assert.Equal(new[] { "kraken-config-ACL0 - lab", "kraken-config-ACL1 - no-org" }, Items(main, "lbxRules"));
 			Select(main, "lbxRules", 1);
-			Assert.Equal(".example.test", Host.Get<TextBox, string>(main, "txtValues", t => t.Text));
-			Host.Set<CheckBox>(main, "chbxAllow", c => c.Checked = false);
+			Assert.Equal(new[] { "kraken-config-ACL1", ".example.org", "False", "no-org" }, new[] { "txtName", "txtValues", "chbxAllow", "txtComment" }.Select(c =>
+				Host.Get<Control, string>(main, c, f => f is CheckBox box ? box.Checked.ToString() : f.Text)));
+			Type(main, "txtValues", ".example.org .example.net");
+			Host.Set<CheckBox>(main, "chbxAllow", c => c.Checked = true);
 			Host.Click(main, "cmdSave");
 			Host.Click(main, "cmdApply");
 			string squidConf = SquidTests.SquidConf;
-			Assert.Contains("acl kraken-config-ACL0 dstdomain .example.test\r\n", squidConf);
-			Assert.Contains("http_access allow localnetwork0\r\nhttp_access deny kraken-config-ACL0\r\n", squidConf);
+			Assert.Contains("acl kraken-config-ACL1 dstdomain .example.org .example.net\r\n", squidConf);
+			Assert.Contains("http_access allow kraken-config-ACL0\r\nhttp_access allow kraken-config-ACL1\r\n", squidConf);
+			Select(main, "lbxRules", 0);
+			Host.Click(main, "cmdDown");
 			Select(main, "lbxRules", 1);
 			Host.Click(main, "cmdDelete");
 			Host.Click(main, "cmdApply");
+			Assert.Contains("http_access allow kraken-config-ACL1\r\n", SquidTests.SquidConf);
 			Assert.DoesNotContain("kraken-config-ACL0", SquidTests.SquidConf);
 			Assert.DoesNotContain("kraken-config-ACL0", File.ReadAllText(Host.ConfigXml));
 		});

@@ -510,7 +510,7 @@ namespace Kraken_Config {
 			string[] result = new string[4];
 			string name = "";
 			int j = 0;
-			for (int i = 0; i < squidConfigCurrent.Tables["squidConfACLs"].Rows.Count; i++) {
+			for (int i = 0; i < squidConfigCurrent.Tables["squidConfAccess"].Rows.Count; i++) {
 				if (squidConfigCurrent.Tables["squidConfAccess"].Rows[i]["base"].ToString() != "true") {
 					if (j == position) {
 						result[0] = squidConfigCurrent.Tables["squidConfAccess"].Rows[i]["values"].ToString();
@@ -532,7 +532,7 @@ namespace Kraken_Config {
 		public void editNonBaseACL(int position, string[] values) {
 			string orig = "";
 			int j = 0;
-			for (int i = 0; i < squidConfigCurrent.Tables["squidConfACLs"].Rows.Count; i++) {
+			for (int i = 0; i < squidConfigCurrent.Tables["squidConfAccess"].Rows.Count; i++) {
 				if (squidConfigCurrent.Tables["squidConfAccess"].Rows[i]["base"].ToString() != "true") {
 					if (j == position) {
 						orig = squidConfigCurrent.Tables["squidConfAccess"].Rows[i]["values"].ToString();
@@ -561,7 +561,7 @@ namespace Kraken_Config {
 
 		public void incNonBaseACL(int position) {
 			int j = 0;
-			for (int i = 0; i < squidConfigCurrent.Tables["squidConfACLs"].Rows.Count; i++) {
+			for (int i = 0; i < squidConfigCurrent.Tables["squidConfAccess"].Rows.Count; i++) {
 				if (squidConfigCurrent.Tables["squidConfAccess"].Rows[i]["base"].ToString() != "true") {
 					if (j == position) {
 						// Rows are swapped by copying their ItemArray values, so the DataRow
@@ -577,7 +577,7 @@ namespace Kraken_Config {
 		}
 		public void decNonBaseACL(int position) {
 			int j = 0;
-			for (int i = 0; i < squidConfigCurrent.Tables["squidConfACLs"].Rows.Count; i++) {
+			for (int i = 0; i < squidConfigCurrent.Tables["squidConfAccess"].Rows.Count; i++) {
 				if (squidConfigCurrent.Tables["squidConfAccess"].Rows[i]["base"].ToString() != "true") {
 					if (j == position) {
 						object[] a = squidConfigCurrent.Tables["squidConfAccess"].Rows[i].ItemArray;
