@@ -6,15 +6,6 @@ using Xunit;
 namespace Kraken_Config.Tests {
 	public class UpdateTests {
 		[Fact]
-		public void WizardDownloadsSquidWhenItIsMissing() => Host.Run(() => {
-			Host.Serve("update-server.py", 8089);
-			config conf = SquidTests.RunWizard();
-			Assert.True(File.Exists("c:/squid/etc/mime.conf.default"));
-			Assert.Equal("Running", conf.checkSquidServiceState());
-			SquidTests.WaitForSquid();
-		}, squidFiles: false);
-
-		[Fact]
 		public void SetupEndsWhenSquidCannotBeDownloaded() => Host.Run(() => {
 			config conf = null;
 			Host.Ui(() => conf = new config());
@@ -38,10 +29,13 @@ namespace Kraken_Config.Tests {
 			Assert.True(Host.Said("New version of Kraken Config available"));
 		});
 
+		// In the README's order, in one process: each download leaves the connections free for the next.
 		[Fact]
-		public void DownloadsTheSharedBlockedListAndTheNcsaHelper() => Host.Run(() => {
+		public void DownloadsSquidTheSharedBlockedListAndTheNcsaHelper() => Host.Run(() => {
 			Host.Serve("update-server.py", 8089);
 			config made = SquidTests.RunWizard();
+			Assert.True(File.Exists("c:/squid/etc/mime.conf.default"));
+			Assert.Equal("Running", made.checkSquidServiceState());
 			made.addBlockedSite("blocked.example");
 			made.ApplyConfig();
 			Host.Ui(() => Application.Run(new frmMain(made)));
@@ -51,7 +45,11 @@ namespace Kraken_Config.Tests {
 			Host.Click(main, "cmdDownloadHelper");
 			Assert.True(Host.Said("The NCSA helper has been installed."));
 			Assert.StartsWith("#!/bin/sh", File.ReadAllText("c:/squid/libexec/ncsa_auth.exe"));
-		});
+			Host.Click(main, "cmdRemoveAllBlocked");
+			Host.Click(main, "cmdDownloadBlocked");
+			Assert.Equal(new[] { "ads.example.test", "malware.example.test" }, made.getBlockedList());
+			SquidTests.WaitForSquid();
+		}, squidFiles: false);
 
 		[Fact]
 		public void MonitorMailsTheAdministrator() => Host.Run(() => {
@@ -59,6 +57,8 @@ namespace Kraken_Config.Tests {
 			config conf = SquidTests.RunWizard();
 			conf.setAlertEmailStatus("alerts@example.test");
 			conf.setAlertEmailStatus(true);
+			// Saved before the redirector's apply, which starts the web service ahead of saving.
+			conf.ApplyConfig();
 			conf.addBlockedSitesRedirector();
 			conf.ApplyConfig();
 			Host.WaitFor(() => Directory.Exists("mail") && Directory.GetFiles("mail").Length > 0, "the alert mail");

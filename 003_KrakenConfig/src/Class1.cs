@@ -442,6 +442,7 @@ namespace Kraken_Config
                     }
                     str = reader.ReadLine();
                 }
+                reader.Close();
             }
             catch (Exception)
             {
@@ -476,6 +477,7 @@ namespace Kraken_Config
                     }
                     str = reader.ReadLine();
                 }
+                reader.Close();
             }
             catch (Exception)
             {
@@ -509,6 +511,7 @@ namespace Kraken_Config
                     }
                     str = reader.ReadLine();
                 }
+                reader.Close();
             }
             catch
             {

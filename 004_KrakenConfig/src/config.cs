@@ -1157,6 +1157,7 @@ namespace Kraken_Config {
 					}
 					line = sr.ReadLine();
 				}
+				sr.Close();
 			} catch (Exception e) {
 				MessageBox.Show(e.Message + "\n" + e.StackTrace, "Kraken Config Alert", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
