@@ -37,24 +37,24 @@ namespace Kraken_Config.Tests {
 				Console.WriteLine(e.InnerException);
 				return 1;
 			} finally {
-				foreach (Process server in Servers)
-					if (!server.HasExited)
-						server.Kill();
 				Console.Out.Flush();
 			}
 		}
-
-		static readonly List<Process> Servers = new List<Process>();
 
 		/// <summary>Starts a stand-in server of stubs/ for the rest of the test, once it listens on port.</summary>
 		public static Process Serve(string script, int port, string args = "") {
 			ProcessStartInfo info = new ProcessStartInfo("python3", "'" + Path.Combine(Repo, "stubs", script) + "' " + args);
 			info.UseShellExecute = false;
+			// Its own pipes: a server that outlives a crashed child must not hold the child's output open.
+			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;
 			Process server = Process.Start(info);
+			server.OutputDataReceived += (s, e) => { };
 			server.ErrorDataReceived += (s, e) => { };
+			server.BeginOutputReadLine();
 			server.BeginErrorReadLine();
-			Servers.Add(server);
+			// The test host stops it after the test, as it stops the services.
+			File.AppendAllText("servers", server.Id + " ");
 			WaitFor(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", port).Close(); return true; } catch (Exception) { return false; } }, script);
 			return server;
 		}
@@ -77,6 +77,7 @@ namespace Kraken_Config.Tests {
 			ProcessStartInfo info = new ProcessStartInfo("mono", "--debug '" + Path.Combine(Bin, "KrakenConfig.Tests.exe") + "' " + Path.GetFileNameWithoutExtension(file) + "." + test);
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
 			info.WorkingDirectory = root;
 			info.EnvironmentVariables["KRAKEN_TEST_CHILD"] = "1";
 			info.EnvironmentVariables["MACHINE_ROOT"] = root;
@@ -84,17 +85,19 @@ namespace Kraken_Config.Tests {
 			// Nothing may leave loopback: web requests go to a proxy port where nothing listens,
 			// unless a test starts the update-server stand-in there.
 			info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:8089/";
-			string output = "";
+			string output = "", errors = "";
 			try {
 				using (Process child = Process.Start(info)) {
+					child.ErrorDataReceived += (s, e) => errors += e.Data + "\n";
+					child.BeginErrorReadLine();
 					output = child.StandardOutput.ReadToEnd();
 					if (!child.WaitForExit(600000))
 						child.Kill();
-					Assert.True(child.ExitCode == 0, output);
+					Assert.True(child.ExitCode == 0, output + errors);
 				}
 			} finally {
-				// Every service that the test left running is stopped.
-				Sh("for p in '" + root + "'/services/*/pid; do kill $(cat \"$p\") 2>/dev/null && while grep -qv '^[^)]*) Z' /proc/$(cat \"$p\")/stat 2>/dev/null; do sleep 0.2; done; done; true");
+				// Every server and service that the test left running is stopped.
+				Sh("kill $(cat '" + root + "/servers' 2>/dev/null) 2>/dev/null; for p in '" + root + "'/services/*/pid; do kill $(cat \"$p\") 2>/dev/null && while grep -qv '^[^)]*) Z' /proc/$(cat \"$p\")/stat 2>/dev/null; do sleep 0.2; done; done; true");
 			}
 		}
 
