@@ -16,6 +16,8 @@ namespace Kraken_Config.Tests {
 				Assert.Equal("http://127.0.0.1:81/accessViolation.krak?url=http://www.blocked.example/a%3Fb%3Dc&domain=blocked.example", redir.StandardOutput.ReadLine());
 				redir.StandardInput.WriteLine("http://other.example/ 127.0.0.1/- - GET");
 				Assert.Equal("http://other.example/", redir.StandardOutput.ReadLine());
+				redir.StandardInput.WriteLine("http://www.blocked-example.org/ 127.0.0.1/- - GET");
+				Assert.Equal("http://www.blocked-example.org/", redir.StandardOutput.ReadLine());
 				redir.StandardInput.Close();
 				Assert.True(redir.WaitForExit(10000));
 			}

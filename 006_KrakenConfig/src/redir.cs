@@ -45,6 +45,7 @@ namespace Kraken_Config
                 // restart.
                 squidConfig.ReadXml(fs);
                 fs.Close();
+                File.Delete(tempFile);
 
                 bool blocked;
                 Regex rx;
@@ -66,7 +67,8 @@ namespace Kraken_Config
                         // Blank entries are skipped, since they would block almost everything.
                         if (squidConfig.Tables["squidConfBlockedList"].Rows[i]["uri"].ToString() != "")
                         {
-                            rx = new Regex("([.|/]" + squidConfig.Tables["squidConfBlockedList"].Rows[i]["uri"].ToString().ToLower() + ")");
+                            // The entry is a name, not a pattern: its dots match only dots.
+                            rx = new Regex("([.|/]" + Regex.Escape(squidConfig.Tables["squidConfBlockedList"].Rows[i]["uri"].ToString().ToLower()) + ")");
                             if (rx.IsMatch(inputString1[0].ToLower()))
                             {
                                 blocked = true;
