@@ -35,6 +35,7 @@ def squid_zip():
 def helper_zip():
     data = io.BytesIO()
     with zipfile.ZipFile(data, "w") as z:
+        z.writestr(zipfile.ZipInfo("libexec/"), b"")
         z.writestr("libexec/ncsa_auth.exe", "#!/bin/sh\nexec /usr/lib/squid/basic_ncsa_auth \"$@\"\n")
     return data.getvalue()
 

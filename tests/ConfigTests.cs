@@ -6,10 +6,19 @@ using Xunit;
 namespace Kraken_Config.Tests {
 	public class ConfigTests {
 		// A saved configuration as config writes it, of this version and inside its trial.
-		internal static void SaveConfig(string fields = "") {
+		internal static void SaveConfig(string fields = "", string tables = "") {
 			File.WriteAllText(Host.ConfigXml, "<squidConfigMain><squidConfConfig><serviceName>squidNT</serviceName><version>1.5</version><dateInstalled>" +
-				DateTime.Now.AddDays(30) + "</dateInstalled>" + fields + "</squidConfConfig></squidConfigMain>");
+				DateTime.Now.AddDays(30) + "</dateInstalled>" + fields + "</squidConfConfig>" + tables + "</squidConfigMain>");
 		}
+
+		[Fact]
+		public void ReadsBackTheSavedAcls() => Host.Run(() => {
+			SaveConfig("", "<squidConfACLs><name>lab</name><type>src</type><values>10.0.0.0/8 10.1.0.0/16</values><allow>true</allow></squidConfACLs>");
+			ACLObject[] acls = null;
+			Host.Ui(() => acls = new config().getACLs()).Join();
+			Assert.Equal("10.0.0.0/8 10.1.0.0/16", acls[0].getValues());
+			Assert.Equal("acl lab src 10.0.0.0/8 10.1.0.0/16 ", acls[0].ToString());
+		});
 
 		[Fact]
 		public void ShowsALogEvent() => Host.Run(() => {

@@ -45,6 +45,7 @@ namespace Kraken_Config.Tests {
 			Host.Click(main, "cmdDownloadHelper");
 			Assert.True(Host.Said("The NCSA helper has been installed."));
 			Assert.StartsWith("#!/bin/sh", File.ReadAllText("c:/squid/libexec/ncsa_auth.exe"));
+			Assert.False(Directory.Exists("c:/libexec"));
 			Host.Click(main, "cmdRemoveAllBlocked");
 			Host.Click(main, "cmdDownloadBlocked");
 			Assert.Equal(new[] { "ads.example.test", "malware.example.test" }, made.getBlockedList());

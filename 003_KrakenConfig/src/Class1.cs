@@ -33,6 +33,9 @@ namespace Kraken_Config
 
 			string restOfLine = "";
 			String[] tokens = acl.Split(' ');
+			// A whole squid line, "acl name type values", starts with the keyword.
+			if (tokens[0] == "acl")
+				index++;
 
 			ArrayList values = new System.Collections.ArrayList();
 
@@ -55,11 +58,11 @@ namespace Kraken_Config
                 }
                 index++;
 			}
-			aclValues = values.ToString();
+			aclValues = String.Join(" ", (string[])values.ToArray(typeof(string)));
 
 			if (tokens.Length > index + 1) {
                 index++;
-				aclComment = tokens[index];
+				aclComment = String.Join(" ", tokens, index, tokens.Length - index);
 			}
 		}
 
@@ -120,8 +123,9 @@ namespace Kraken_Config
 			String returnString = "";
 			if (aclValues != null && aclValues.Length > 0) {
 				returnString = "acl " + aclName + " " + aclType + " ";
-				for (int i = 0; i < aclValues.Length; i++){
-                    returnString += aclValues[i] + " ";
+				string[] values = aclValues.Split(' ');
+				for (int i = 0; i < values.Length; i++){
+                    returnString += values[i] + " ";
                 }
 			}
 
@@ -607,7 +611,7 @@ namespace Kraken_Config
                 ZipEntry ent = zReader.Current;
                 if (ent.IsDirectory)
                 {
-                    Directory.CreateDirectory(resolveEntryPath("c:\\", ent.Name));
+                    Directory.CreateDirectory(resolveEntryPath("c:\\squid\\", ent.Name));
                     continue;
                 }
                 Console.Write("  {0}", ent.Name);
@@ -654,6 +658,7 @@ namespace Kraken_Config
                     string[] tempUserPass = data.Split(':');
                     test.Add(tempUserPass[0]);
                 }
+                strRead.Close();
             }
             return test;
         }
@@ -672,6 +677,7 @@ namespace Kraken_Config
                     if (tempUserPass[0] == user)
                         userExists = true;
                 }
+                strRead.Close();
             }
             return userExists;
         }
@@ -683,6 +689,7 @@ namespace Kraken_Config
             StreamWriter wr = new StreamWriter(htPass, true); //append to file
             wr.WriteLine(user + ":" + UnixCrypt.Crypt(password));
             wr.Close();
+            result = true;
             return result;
         }
 
