@@ -153,10 +153,25 @@ namespace Kraken_Config.Tests {
 			throw new TimeoutException("Timed out waiting for " + what);
 		}
 
+		// Waits until the form's thread owns it: before that, Mono's Invoke runs on the caller's thread.
 		public static T WaitForForm<T>() where T : Form {
 			T found = null;
-			WaitFor(() => (found = (T)Array.Find(Forms(), f => f is T && f.Visible)) != null, typeof(T).Name);
+			WaitFor(() => (found = (T)Array.Find(Forms(), f => f is T && f.Visible && f.InvokeRequired)) != null, typeof(T).Name);
 			return found;
+		}
+
+		/// <summary>
+		/// Counts the ticks of a wizard's commit steps and the relabellings of its Next button that
+		/// happen off the form's own thread.
+		/// </summary>
+		public static Func<int> CountOffThread(Form wizard) {
+			int count = 0;
+			On(wizard, () => {
+				Thread own = Thread.CurrentThread;
+				Field<CheckedListBox>(wizard, "clbxCommit").ItemCheck += (s, e) => { if (Thread.CurrentThread != own) count++; };
+				Field<Button>(wizard, "cmdNext").TextChanged += (s, e) => { if (Thread.CurrentThread != own) count++; };
+			});
+			return () => count;
 		}
 
 		public static bool Said(string text) {

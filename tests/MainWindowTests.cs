@@ -40,8 +40,10 @@ namespace Kraken_Config.Tests {
 			frmMain main = Open(out config conf);
 			string text = Host.Get<TextBox, string>(main, "txtConfig", t => t.Text);
 			Type(main, "txtConfig", text.Replace("cache_mem 96 MB", "cache_mem 128 MB"));
+			File.WriteAllText("c:/squid/var/cache/kept", "");
 			Host.Click(main, "cmdApplyConfig");
 			string squidConf = SquidTests.SquidConf;
+			Assert.True(File.Exists("c:/squid/var/cache/kept"));
 			Assert.Contains("cache_mem 128 MB\r\n", squidConf);
 			Assert.Contains("acl SSL_ports port 443 563\r\n", squidConf);
 			Assert.Matches("dns_nameservers +[0-9]", squidConf);
@@ -96,6 +98,7 @@ namespace Kraken_Config.Tests {
 			foreach (string folder in new[] { "", dir + " x", dir }) {
 				Host.ClickAsync(main, "cmdNewCache");
 				newCache wizard = Host.WaitForForm<newCache>();
+				Func<int> offThread = Host.CountOffThread(wizard);
 				Host.Set<TextBox>(wizard, "txtCacheDir", t => t.Text = folder);
 				Host.Click(wizard, "cmdNext");
 				Host.Click(wizard, "cmdNext");
@@ -103,7 +106,10 @@ namespace Kraken_Config.Tests {
 					Host.WaitFor(() => Host.Messages.Count(m => m.StartsWith("Please select in a valid cache directory")) == (folder == "" ? 1 : 2), "the folder to be refused");
 					Host.Click(wizard, "cmdCancel");
 				} else {
+					// A second click while the commit runs starts nothing.
+					Host.Click(wizard, "cmdNext");
 					Host.WaitFor(() => Host.Said("Setup Complete") && Host.Get<Button, string>(wizard, "cmdNext", b => b.Text) == "Close", "the cache wizard");
+					Assert.Equal(0, offThread());
 					Host.Click(wizard, "cmdNext");
 				}
 				Host.WaitFor(() => !wizard.Visible, "the cache wizard to close");

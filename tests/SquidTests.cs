@@ -21,9 +21,11 @@ namespace Kraken_Config.Tests {
 				Host.Field<NumericUpDown>(wizard, "numMem").Value = 96;
 				Host.Field<TextBox>(wizard, "txtServiceName").Text = "squidNT";
 			});
+			Func<int> offThread = Host.CountOffThread(wizard);
 			for (int page = 0; page < 5; page++)
 				Host.Click(wizard, "cmdNext");
 			Host.WaitFor(() => Host.Get<Button, bool>(wizard, "cmdNext", b => b.Text == "Close" && b.Enabled), "the setup to complete", 120);
+			Assert.Equal(0, offThread());
 			Host.Click(wizard, "cmdNext");
 			Host.WaitFor(() => conf != null, "the configuration", 120);
 			return conf;
@@ -43,7 +45,11 @@ namespace Kraken_Config.Tests {
 
 		[Fact]
 		public void WizardWritesTheConfigurationAndStartsSquid() => Host.Run(() => {
+			// An earlier setup's squid.conf is kept as squid.conf.bak; its mime.conf does not stop the new squid.conf.
+			File.WriteAllText("c:/squid/etc/squid.conf", "# earlier\r\n");
+			File.WriteAllText("c:\\squid\\etc\\mime.conf", "");
 			config conf = RunWizard();
+			Assert.Equal("# earlier\r\n", File.ReadAllText("c:\\squid\\etc\\squid.conf.bak"));
 			string squidConf = SquidConf;
 			foreach (string line in new[] { "cache_mgr admin@example.test", "visible_hostname proxy1", "cache_dir ufs c:/squid/var/cache 256 16 256",
 				"cache_mem 96 MB", "acl localnetwork0 src 127.0.0.0/8", "http_access allow localnetwork0" })

@@ -111,6 +111,7 @@ namespace Kraken_Config {
 					quit = true;
 				}
 			}
+			File.Delete(temp);
 			if (!quit) {
 				// dateInstalled stores the trial end date, not the install date: now plus 30 days.
 				// For example, a first run on 1 March stores 31 March.
@@ -318,9 +319,9 @@ namespace Kraken_Config {
 									j++;
 								}
 								dr["values"] = values;
-								if (lines.Length > j) {
+								if (lines.Length > j + 1) {
 									j++;
-									dr["comment"] = lines[j];
+									dr["comment"] = String.Join(" ", lines, j, lines.Length - j);
 								}
 								squidConfigCurrent.Tables["squidConfACLs"].Rows.Add(dr);
 								break;
@@ -699,7 +700,7 @@ namespace Kraken_Config {
 				System.Console.WriteLine(iphe.HostName);
 				IPAddress[] addressList = iphe.AddressList;
 				EndPoint hep = new IPEndPoint(addressList[0], 3128);
-				Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				Socket s = new Socket(hep.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 				s.Connect(hep);
 
 				Encoding asciiEncoder = Encoding.ASCII;
@@ -761,7 +762,7 @@ namespace Kraken_Config {
 						}
 					}
 				}
-				s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				s = new Socket(hep.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 				s.Connect(hep);
 				msg = "GET cache_object://localhost/active_requests HTTP/1.0\r\n\r\n";
 				msgSend = asciiEncoder.GetBytes(msg);
@@ -832,7 +833,7 @@ namespace Kraken_Config {
 					System.Console.WriteLine(iphe.HostName);
 					IPAddress[] addressList = iphe.AddressList;
 					EndPoint hep = new IPEndPoint(addressList[0], 3128);
-					Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+					Socket s = new Socket(hep.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 					s.Connect(hep);
 					Encoding asciiEncoder = Encoding.ASCII;
 					// squid answers PURGE with 200 when the object was removed and 404 when it was
@@ -1022,7 +1023,7 @@ namespace Kraken_Config {
 			for (int i = 0; i < squidConfigMain.Tables["squidConfCaches"].Rows.Count; i++) {
 				int j = -1;
 				for (int k = 0; k < squidConfigCurrent.Tables["squidConfCaches"].Rows.Count; k++) {
-					if (squidConfigMain.Tables["squidConfCaches"].Rows[i]["dir"] == squidConfigCurrent.Tables["squidConfCaches"].Rows[k]["dir"]) {
+					if (squidConfigMain.Tables["squidConfCaches"].Rows[i]["dir"].Equals(squidConfigCurrent.Tables["squidConfCaches"].Rows[k]["dir"])) {
 						j = i;
 					}
 				}
@@ -1036,7 +1037,7 @@ namespace Kraken_Config {
 			for (int i = 0; i < squidConfigCurrent.Tables["squidConfCaches"].Rows.Count; i++) {
 				int j = -1;
 				for (int k = 0; k < squidConfigMain.Tables["squidConfCaches"].Rows.Count; k++) {
-					if (squidConfigCurrent.Tables["squidConfCaches"].Rows[i]["dir"] == squidConfigMain.Tables["squidConfCaches"].Rows[k]["dir"]) {
+					if (squidConfigCurrent.Tables["squidConfCaches"].Rows[i]["dir"].Equals(squidConfigMain.Tables["squidConfCaches"].Rows[k]["dir"])) {
 						j = i;
 					}
 				}

@@ -633,20 +633,20 @@ using System.Threading;
                             // Moving onto the basic setup page is where the squid files are
                             // fetched when c:\squid is absent. If the download fails, setup stops
                             // and the form closes.
+                            // An existing installation's squid.conf is kept as squid.conf.bak.
+                            if (File.Exists("c:\\squid\\etc\\squid.conf"))
+                            {
+                                try
+                                {
+                                    File.Copy("c:\\squid\\etc\\squid.conf", "c:\\squid\\etc\\squid.conf.bak");
+                                }
+                                catch
+                                {
+                                    MessageBox.Show("Unable to backup squid.conf", "Kraken Config Alert", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                }
+                            }
                             if (!Directory.Exists("c:\\squid"))
                             {
-                                if (File.Exists("c:\\squid\\etc\\squid.conf"))
-                                {
-                                    try
-                                    {
-                                        File.Copy("c:\\squid\\etc\\squid.conf", "c:\\squid\\etc\\squid.conf.bak");
-                                    }
-                                    catch
-                                    {
-                                        MessageBox.Show("Unable to backup squid.conf", "Kraken Config Alert", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                    }
-                                }
-
                                 frmDownload d = new frmDownload();
                                 d.ShowDialog();
 
@@ -673,7 +673,13 @@ using System.Threading;
 		void commitSetup()
 		{
 			// commit the setup. this is the meat of kraken config setup...
-			
+			// It runs on a thread of its own, and the form's controls are used only on the form's
+			// thread: the configuration is built there, and each step's tick is sent there.
+			string serviceName = "";
+			bool startNow = false;
+			this.Invoke((MethodInvoker)delegate {
+			serviceName = this.txtServiceName.Text;
+			startNow = chbxStartNow.Checked;
 
 			try
 			{
@@ -884,10 +890,11 @@ using System.Threading;
 					p.StartInfo.RedirectStandardOutput=true;
 					p.StartInfo.UseShellExecute=false;
 					p.Start();
-					p.WaitForExit();
 
-					
+					// The output is read before the wait, so a long one cannot fill the pipe and
+					// stall ipconfig.
 					StringReader output = new StringReader(p.StandardOutput.ReadToEnd());
+					p.WaitForExit();
 					
 					ArrayList ar = new ArrayList();
 					string strLine;
@@ -925,14 +932,15 @@ using System.Threading;
 			{
 				MessageBox.Show(x.Message + "\r\n" + x.Source + "\r\n" + x.StackTrace + "\r\n" + x.TargetSite,"Kraken Config Alert",MessageBoxButtons.OK,MessageBoxIcon.Error );	
 			}
+			});
 
             // write a config to disc..
 
             try
             {
                 // The mime copy and the squid.conf write share one try, and any failure is
-                // silenced.
-                File.Copy("c:\\squid\\etc\\mime.conf.default", "c:\\squid\\etc\\mime.conf");
+                // silenced. A mime.conf of an earlier setup is replaced.
+                File.Copy("c:\\squid\\etc\\mime.conf.default", "c:\\squid\\etc\\mime.conf", true);
                 StreamWriter sw = new StreamWriter("c:\\squid\\etc\\squid.conf");
                 sw.Write(classes.generateConfigForDisplay(ref conf));
                 sw.Close();
@@ -941,11 +949,11 @@ using System.Threading;
 
             // The SetItemChecked indexes 0 to 3 follow the order of the Items.Add calls in this
             // method. Adding or reordering a step shifts them.
-            clbxCommit.SetItemChecked(0, true);
+            this.Invoke((MethodInvoker)delegate { clbxCommit.SetItemChecked(0, true); });
 
             // install a service using squid -i -n service
 
-            this.clbxCommit.Items.Add("Installing Service");
+            this.Invoke((MethodInvoker)delegate { this.clbxCommit.Items.Add("Installing Service"); });
 
             Process p2 = new Process();
             p2.StartInfo.CreateNoWindow = true;
@@ -954,14 +962,14 @@ using System.Threading;
             p2.StartInfo.WorkingDirectory = "c:\\squid\\sbin\\";
             
             // Double quotes are removed so the name can't close the quoted argument early.
-            p2.StartInfo.Arguments = "-i -n \"" + this.txtServiceName.Text.Replace("\"", "") + "\"";
+            p2.StartInfo.Arguments = "-i -n \"" + serviceName.Replace("\"", "") + "\"";
             p2.Start();
             p2.WaitForExit();
 
-            this.clbxCommit.SetItemChecked(1, true);
+            this.Invoke((MethodInvoker)delegate { this.clbxCommit.SetItemChecked(1, true); });
             // create the cache dirs using squid -z
 
-            this.clbxCommit.Items.Add("Creating Cache Directories");
+            this.Invoke((MethodInvoker)delegate { this.clbxCommit.Items.Add("Creating Cache Directories"); });
             p2 = new Process();
             p2.StartInfo.CreateNoWindow = true;
             p2.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -969,15 +977,15 @@ using System.Threading;
             p2.StartInfo.WorkingDirectory = "c:\\squid\\sbin\\";
             // squid -z builds the cache directories from the config written above, so this must
             // follow the config write and install.
-            p2.StartInfo.Arguments = "-z \"" + this.txtServiceName.Text.Replace("\"", "") + "\"";
+            p2.StartInfo.Arguments = "-z \"" + serviceName.Replace("\"", "") + "\"";
             p2.Start();
             p2.WaitForExit();
 
-            this.clbxCommit.SetItemChecked(2, true);
+            this.Invoke((MethodInvoker)delegate { this.clbxCommit.SetItemChecked(2, true); });
 
 			// service all installed..
 
-			if (chbxStartNow.Checked)
+			if (startNow)
 			{
 			// start the service if we need to.
 
@@ -989,10 +997,10 @@ using System.Threading;
                 int tCounter = 0;
 				// The service is matched by display name against the typed name, the same way the
 				// constructor checked for free names.
-				if (scTemp.DisplayName ==  this.txtServiceName.Text)
+				if (scTemp.DisplayName ==  serviceName)
 					{
 						
-                    this.clbxCommit.Items.Add("Starting Service");
+                    this.Invoke((MethodInvoker)delegate { this.clbxCommit.Items.Add("Starting Service"); });
 
 					scTemp.Start();
                     Thread.Sleep(1000);
@@ -1015,7 +1023,7 @@ using System.Threading;
 					}
 					else
 						{
-                            this.clbxCommit.SetItemChecked(3, true);
+                            this.Invoke((MethodInvoker)delegate { this.clbxCommit.SetItemChecked(3, true); });
 						}
 					}
 
@@ -1025,8 +1033,10 @@ using System.Threading;
 
             // The button now reads "Close", so the next Next click ends the wizard.
             MessageBox.Show("Setup Complete");
+            this.Invoke((MethodInvoker)delegate {
             cmdNext.Text = "Close";
              cmdNext.Enabled = true;
+            });
             
 
 		}

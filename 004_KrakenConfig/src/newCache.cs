@@ -307,6 +307,7 @@ namespace Kraken_Config {
 						// The label already reads "Commit" on the options page, so one click both
 						// moves to the last page and starts the commit.
 						if(cmdNext.Text == "Commit"){
+							cmdNext.Enabled = false;
 							cmdBack.Enabled = false;
 							cmdCancel.Enabled = false;
 							clbxCommit.Enabled = false;
@@ -340,17 +341,20 @@ namespace Kraken_Config {
 			try{
 				bool error = false;
 				
-				string cDir = txtCacheDir.Text;
+				// This runs on a thread of its own: the form's controls are used on the form's thread.
+				string cDir = "";
+				decimal space = 0;
+				this.Invoke((MethodInvoker)delegate { cDir = txtCacheDir.Text; space = numSpace.Value; });
 				// This keeps exactly one separator before "cache": "C:\" gives "C:\cache",
 				// "D:\proxy" gives "D:\proxy\cache".
 				if(!cDir.EndsWith("\\"))
 					cDir = cDir + "\\cache";
 				else
 					cDir = cDir + "cache";
-				this.clbxCommit.Items.Add("Creating cache directory: "+cDir);
+				this.Invoke((MethodInvoker)delegate { this.clbxCommit.Items.Add("Creating cache directory: "+cDir); });
 				try{
 					Directory.CreateDirectory(cDir);
-					this.clbxCommit.SetItemChecked(0, true);					
+					this.Invoke((MethodInvoker)delegate { this.clbxCommit.SetItemChecked(0, true); });
 				}
 				catch{
 					MessageBox.Show("Error creating directory", "Kraken Config Alert", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -359,7 +363,7 @@ namespace Kraken_Config {
 				if(!error){
 					conf.createCache("ufs", 
 						cDir.Replace("\\", "/"), 
-						numSpace.Value.ToString(), 
+						space.ToString(), 
 						"16", 
 						"256");
 					// This is set only when the folder was created and the cache entry was added.
@@ -369,9 +373,12 @@ namespace Kraken_Config {
 			catch(Exception Err){
 				MessageBox.Show(Err.Message+"\r\n"+Err.Source+"\r\n"+Err.StackTrace+"\r\n"+Err.TargetSite , "Kraken Config Alert", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
-			MessageBox.Show("Setup Complete", "Kraken Config Alert", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			if(finished)
+				MessageBox.Show("Setup Complete", "Kraken Config Alert", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			this.Invoke((MethodInvoker)delegate {
 			this.cmdNext.Text = "Close";
 			cmdNext.Enabled = true;
+			});
 		}
 		
 		private void cmdBack_Click(object sender, System.EventArgs e) {
