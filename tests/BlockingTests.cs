@@ -34,10 +34,13 @@ namespace Kraken_Config.Tests {
 			}
 		}
 
+		// Sends "GET path HTTP/1.0", or a request that does not start with "/" as it is.
 		static string Raw(string path) {
 			using (TcpClient client = new TcpClient("127.0.0.1", 81)) {
-				byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.0\r\n\r\n");
+				client.ReceiveTimeout = 20000;
+				byte[] request = Encoding.ASCII.GetBytes(path.StartsWith("/") ? "GET " + path + " HTTP/1.0\r\n\r\n" : path);
 				client.GetStream().Write(request, 0, request.Length);
+				client.Client.Shutdown(SocketShutdown.Send);
 				return new StreamReader(client.GetStream()).ReadToEnd();
 			}
 		}
@@ -46,7 +49,10 @@ namespace Kraken_Config.Tests {
 
 		[Fact]
 		public void SquidSendsBlockedSitesToTheViolationPageAndTheMonitorLogsThem() => Host.Run(() => {
-			Setup();
+			config conf = Setup();
+			// The blocked request is the first line of a new access.log.
+			conf.rotateSquidLogs();
+			Host.WaitFor(() => File.Exists("c:/squid/var/logs/access.log.0"), "the rotated access log");
 			string page = ThroughSquid("http://www.blocked.example/page");
 			Assert.Contains("Proxy Content Voilation", page);
 			Assert.Contains("<li>URL: http://www.blocked.example/page</li><li>Blocked domain: blocked.example</li>", page);
@@ -59,7 +65,7 @@ namespace Kraken_Config.Tests {
 
 		[Fact]
 		public void WebServiceServesItsPages() => Host.Run(() => {
-			Setup();
+			config conf = Setup();
 			Assert.Contains("<h1>Main Menu</h1>", Raw("/"));
 			Assert.Contains("<h1>Main Menu</h1>", Raw("/index.krak"));
 			Assert.Contains("return \"PROXY 127.0.0.1:3128\";", Raw("/proxy.pac"));
@@ -69,6 +75,14 @@ namespace Kraken_Config.Tests {
 			string missing = Raw("/missing.html");
 			Assert.StartsWith("HTTP/1.0 404 Not Found", missing);
 			Assert.Contains("<H2>404 Error!</H2>", missing);
+			// A connection that sends nothing, a request without a version and the info page while
+			// squid is down each end only their own connection; a monitor pass then finds squid down.
+			Assert.Equal("", Raw(""));
+			Assert.Equal("", Raw("GET /\r\n\r\n"));
+			conf.stopSquid();
+			Assert.Equal("", Raw("/info.krak"));
+			Thread.Sleep(11000);
+			Assert.Contains("<h1>Main Menu</h1>", Raw("/"));
 		});
 
 		[Fact]

@@ -69,6 +69,7 @@ namespace Kraken_Config
 			kConfigFile = new FileStream(kConfigXML, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
 			squidConfigCurrent.ReadXml(kConfigFile);
 			kConfigFile.Close();
+			File.Delete(tempXML);
 
 			DataSet log = createLog();
 
@@ -278,7 +279,7 @@ namespace Kraken_Config
 			
 			Encoding ASCII = Encoding.ASCII;
 
-			Socket mySocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			Socket mySocket = new Socket(serverEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
 
 			mySocket.Connect(serverEndPoint);
@@ -358,7 +359,7 @@ namespace Kraken_Config
 								}
 
 							}
-							if ((Convert.ToInt32(allVars[1]) * (0.85)) > Convert.ToInt32(allVars[2]))
+							if ((Convert.ToInt32(allVars[1]) * (0.15)) > Convert.ToInt32(allVars[2]))
 							{
 								problem = true;
 							}
@@ -389,6 +390,9 @@ namespace Kraken_Config
 			FileStream fs = new FileStream(@"c:\squid\var\logs\access.log", System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.ReadWrite);
 			StreamReader file = new StreamReader(fs);
 			String contents = file.ReadLine();
+			// lineNo counts the lines checked from the first one on, so reading starts again there.
+			fs.Position = 0;
+			file.DiscardBufferedData();
 
 			if (firstLine == contents && lineNo != 0)
 			{
@@ -436,7 +440,7 @@ namespace Kraken_Config
 						string my_url = line[no];
 						for (int i = 0; i < blockedSites.Length; i++)
 						{
-							Regex rex = new Regex("([.|/]" + blockedSites[i].ToLower() + ")");
+							Regex rex = new Regex("([.|/]" + Regex.Escape(blockedSites[i].ToLower()) + ")");
 							if (rex.IsMatch(my_url.ToLower()))
 							{
 								warnSite = blockedSites[i].ToLower();
@@ -470,7 +474,7 @@ namespace Kraken_Config
 					}
 					else
 					{
-						lineNo = lineNo - 1;
+						lineNo = lineNo + 1;
 					}
 
 

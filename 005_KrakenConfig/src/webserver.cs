@@ -34,7 +34,8 @@ namespace Kraken_Config {
 		}
 
 		public void shutdown() {
-			thread.Abort();
+			if (thread != null)
+				thread.Abort();
 			listener.Stop();
 
 		}
@@ -44,6 +45,8 @@ namespace Kraken_Config {
 			int iStartPos = 0;
 			while ((System.Threading.ThreadState.AbortRequested & System.Threading.Thread.CurrentThread.ThreadState)==0) {
 				Socket mySocket=listener.AcceptSocket();
+				// A request that fails ends only its own connection; the thread goes on listening.
+				try {
 				if (mySocket.Connected) {
 					Byte[] bReceive=new Byte[1024];
 					int i=mySocket.Receive(bReceive,bReceive.Length,0);
@@ -54,7 +57,7 @@ namespace Kraken_Config {
 
 					string sRequest=sBuffer.Substring(0,iStartPos-1);
 
-					sRequest.Replace("\\","/");
+					sRequest=sRequest.Replace("\\","/");
 
 					//If a file is not requested, a / is appended.
 					if ((sRequest.IndexOf(".")<1) && (!sRequest.EndsWith("/") ) ) {
@@ -119,11 +122,13 @@ namespace Kraken_Config {
 							break;
 					}
 					
-					SendHeader(sHttpVersion,"",sFormattedMessage.Length,sErrorMessage,ref mySocket);
+					SendHeader(sHttpVersion,sMimeType,sFormattedMessage.Length,sErrorMessage,ref mySocket);
 					SendToBrowser(sFormattedMessage,ref mySocket);
 
+				}
+				} catch (Exception) {
+				} finally {
 					mySocket.Close();
-
 				}
 			}
 		}
@@ -183,7 +188,7 @@ namespace Kraken_Config {
 
 
 		IPEndPoint serverEndPoint = new IPEndPoint(address[0], 3128);
-		Socket proxySocket=new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);
+		Socket proxySocket=new Socket(serverEndPoint.AddressFamily,SocketType.Stream,ProtocolType.Tcp);
 		proxySocket.Connect(serverEndPoint);
 		Encoding ASCII=Encoding.ASCII;
 		string command="GET cache_object://localhost/info HTTP/1.0\r\n\r\n";
@@ -240,7 +245,7 @@ namespace Kraken_Config {
 				foreach(string mimeType in GetTypes) {
 					string [] tmp=mimeType.Split(':');
 					if (tmp[0]==extention)
-						sMIMEType=mimeType;
+						sMIMEType=tmp[1];
 				}
 			}
 			catch (Exception e) {
