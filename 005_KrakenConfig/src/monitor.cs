@@ -390,7 +390,7 @@ namespace Kraken_Config
 			FileStream fs = new FileStream(@"c:\squid\var\logs\access.log", System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.ReadWrite);
 			StreamReader file = new StreamReader(fs);
 			String contents = file.ReadLine();
-			// lineNo counts the lines checked from the first one on, so reading starts again there.
+			// lineNo counts the lines read from the first one on, so reading starts again there.
 			fs.Position = 0;
 			file.DiscardBufferedData();
 
