@@ -56,38 +56,38 @@ namespace Kraken_Config
 
         public void installWebServer()
         {
-            Process process1 = new Process();
-            process1.StartInfo.CreateNoWindow = true;
-            process1.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            process1.StartInfo.FileName = "installutil.exe";
+            Process process = new Process();
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            process.StartInfo.FileName = "installutil.exe";
             // installutil.exe is resolved from the runtime directory, so the working directory
             // must be the framework folder.
-            process1.StartInfo.WorkingDirectory = RuntimeEnvironment.GetRuntimeDirectory();
+            process.StartInfo.WorkingDirectory = RuntimeEnvironment.GetRuntimeDirectory();
             // The path is quoted because the startup folder may contain spaces.
-            process1.StartInfo.Arguments = "\"" + System.Windows.Forms.Application.StartupPath + "\\krakenConfigWebServer.exe\"";
-            process1.Start();
+            process.StartInfo.Arguments = "\"" + System.Windows.Forms.Application.StartupPath + "\\krakenConfigWebServer.exe\"";
+            process.Start();
             // Waiting ensures the service is registered before the start request is sent.
-            process1.WaitForExit();
+            process.WaitForExit();
 
             startWebServer();
         }
 
         private DataTable createSquidConfConfig()
         {
-            DataTable msdbconnections = new
+            DataTable table = new
                 DataTable("squidConfConfig");
 
-            msdbconnections.Columns.Add("serviceName");
-            msdbconnections.Columns.Add("dns_nameservers");
-            msdbconnections.Columns.Add("blockedSitesRedirector");
-            msdbconnections.Columns.Add("emailAddress");
-            msdbconnections.Columns.Add("realTimeEmail");
-            msdbconnections.Columns.Add("licenseKey");
-            msdbconnections.Columns.Add("licenseEmail");
-            msdbconnections.Columns.Add("version");
-            msdbconnections.Columns.Add("hostname");
-            msdbconnections.Columns.Add("dateInstalled");
-            return msdbconnections;
+            table.Columns.Add("serviceName");
+            table.Columns.Add("dns_nameservers");
+            table.Columns.Add("blockedSitesRedirector");
+            table.Columns.Add("emailAddress");
+            table.Columns.Add("realTimeEmail");
+            table.Columns.Add("licenseKey");
+            table.Columns.Add("licenseEmail");
+            table.Columns.Add("version");
+            table.Columns.Add("hostname");
+            table.Columns.Add("dateInstalled");
+            return table;
         }
     }
 

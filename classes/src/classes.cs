@@ -31,7 +31,6 @@ namespace Kraken_Config
 		public ACLObject(String acl, bool allow){
 			int index = 0;
 
-			string restOfLine = "";
 			String[] tokens = acl.Split(' ');
 			// A whole squid line, "acl name type values", starts with the keyword.
 			if (tokens[0] == "acl")
@@ -54,7 +53,7 @@ namespace Kraken_Config
 			{
                 if (tokens[index] != "")
                 {
-                    values.Add(restOfLine + tokens[index]);
+                    values.Add(tokens[index]);
                 }
                 index++;
 			}
@@ -319,7 +318,7 @@ namespace Kraken_Config
                 string[] dns;
                 for (int i = 0; i < squidConfigCurrent.Tables["squidConfConfig"].Rows.Count; i++)
                 {
-                    dns = squidConfigCurrent.Tables["squidConfConfig"].Rows[i][1].ToString().Split('_');
+                    dns = squidConfigCurrent.Tables["squidConfConfig"].Rows[i]["dns_nameservers"].ToString().Split('_');
                     if (dns.Length > 0 && dns[0] != "")
                     {
                         configString += "dns_nameservers";
@@ -649,18 +648,18 @@ namespace Kraken_Config
         {
             String htPasswdLocation = "c:\\squid\\etc\\htpasswd";
             String data;
-            ArrayList test = new System.Collections.ArrayList();
+            ArrayList users = new System.Collections.ArrayList();
             if (File.Exists(htPasswdLocation))
             {
                 StreamReader strRead = new StreamReader(new FileStream(htPasswdLocation, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
                 while ((data = strRead.ReadLine()) != null)
                 {
                     string[] tempUserPass = data.Split(':');
-                    test.Add(tempUserPass[0]);
+                    users.Add(tempUserPass[0]);
                 }
                 strRead.Close();
             }
-            return test;
+            return users;
         }
 
         public static bool getNCSAUser(string user)
@@ -684,13 +683,11 @@ namespace Kraken_Config
 
         public static bool addHTPasswdUser(string user, string password)
         {
-            bool result = false;
             string htPass = "c:\\squid\\etc\\htpasswd";
             StreamWriter wr = new StreamWriter(htPass, true); //append to file
             wr.WriteLine(user + ":" + UnixCrypt.Crypt(password));
             wr.Close();
-            result = true;
-            return result;
+            return true;
         }
 
         public static void editNCSAUser(string user, string password)

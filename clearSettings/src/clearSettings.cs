@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Resources;
 using Microsoft.Win32;
-using kraken_Config;
 
 namespace kraken_Config
 {
