@@ -326,9 +326,8 @@ namespace Kraken_Config {
 								squidConfigCurrent.Tables["squidConfACLs"].Rows.Add(dr);
 								break;
 							case "dns_nameservers":
-								// Servers are read past empty tokens, joined with spaces as the
-								// network settings keep them, and written to column 1, which is
-								// dns_nameservers.
+								// Servers are read past empty tokens and joined with spaces as the
+								// network settings keep them.
 								j = 1;
 								string DNSs = "";
 								while (j < lines.Length) {
@@ -337,7 +336,7 @@ namespace Kraken_Config {
 									}
 									j++;
 								}
-								squidConfigCurrent.Tables["squidConfConfig"].Rows[0][1] = DNSs;
+								squidConfigCurrent.Tables["squidConfConfig"].Rows[0]["dns_nameservers"] = DNSs;
 								break;
 							// Any other directive is kept verbatim and written back out unchanged.
 							default:
@@ -478,20 +477,20 @@ namespace Kraken_Config {
 		/// so on.
 		/// </summary>
 		public string getPossibleACLName() {
-			bool locked = true;
-			int c = -1;
-			string orig = "";
-			while (locked) {
-				c++;
-				locked = false;
-				orig = "kraken-config-ACL" + c.ToString();
+			bool gotName = true;
+			int index = -1;
+			string name = "";
+			while (gotName) {
+				index++;
+				gotName = false;
+				name = "kraken-config-ACL" + index.ToString();
 				for (int i = 0; i < squidConfigCurrent.Tables["squidConfACLs"].Rows.Count; i++) {
-					if (orig == squidConfigCurrent.Tables["squidConfACLs"].Rows[i]["name"].ToString()) {
-						locked = true;
+					if (name == squidConfigCurrent.Tables["squidConfACLs"].Rows[i]["name"].ToString()) {
+						gotName = true;
 					}
 				}
 			}
-			return orig;
+			return name;
 		}
 
 		public string[] getACLList() {
@@ -746,11 +745,11 @@ namespace Kraken_Config {
 							string strUpTime = temp[0];
 							// Uptime is in seconds and is split into days, hours, minutes and
 							// seconds. For example, 93784 gives "1D 2H 3M 4S".
-							double millis = Math.Floor(Convert.ToDouble(strUpTime) / 86400); //Days
-							double hours = Math.Floor((Convert.ToDouble(strUpTime) - (millis * 86400)) / 3600); //Hours
-							double minr = Math.Floor((Convert.ToDouble(strUpTime) - ((hours * 3600) + (millis * 86400))) / 60); //Minutes
-							double secs = Math.Floor(Convert.ToDouble(strUpTime) - ((minr * 60) + (millis * 86400) + (hours * 3600))); //Seconds
-							uptime = millis + "D " + hours + "H " + minr + "M " + secs + "S";
+							double days = Math.Floor(Convert.ToDouble(strUpTime) / 86400);
+							double hours = Math.Floor((Convert.ToDouble(strUpTime) - (days * 86400)) / 3600);
+							double minutes = Math.Floor((Convert.ToDouble(strUpTime) - ((hours * 3600) + (days * 86400))) / 60);
+							double secs = Math.Floor(Convert.ToDouble(strUpTime) - ((minutes * 60) + (days * 86400) + (hours * 3600)));
+							uptime = days + "D " + hours + "H " + minutes + "M " + secs + "S";
 						}
 						if (line.StartsWith("Average HTTP requests per minute since start")) {
 							temp = line.Split('\t');
@@ -908,14 +907,14 @@ namespace Kraken_Config {
 		public string[] getDNSServers() {
 			int j = 0;
 			// Servers are stored space-separated.
-			string[] allD = new string[squidConfigCurrent.Tables["squidConfConfig"].Rows[0]["dns_nameservers"].ToString().Trim().Split(' ').Length];
+			string[] servers = new string[squidConfigCurrent.Tables["squidConfConfig"].Rows[0]["dns_nameservers"].ToString().Trim().Split(' ').Length];
 			foreach (string s in squidConfigCurrent.Tables["squidConfConfig"].Rows[0]["dns_nameservers"].ToString().Trim().Split(' ')) {
 				if (s != "" || s != null) {
-					allD[j] = s;
+					servers[j] = s;
 					j++;
 				}
 			}
-			return allD;
+			return servers;
 		}
 
 		public void setDNSServers(string[] dns) {
@@ -936,14 +935,14 @@ namespace Kraken_Config {
 		}
 
 		/// <summary>
-		/// ix2 counts only non-empty entries, so stray double spaces do not shift the index.
+		/// index counts only non-empty entries, so stray double spaces do not shift it.
 		/// </summary>
-		public void removeDNSServers(int ix2) {
+		public void removeDNSServers(int index) {
 			int j = 0;
 			string newdns = "";
 			foreach (string s in squidConfigCurrent.Tables["squidConfConfig"].Rows[0]["dns_nameservers"].ToString().Split(' ')) {
 				if (s != "") {
-					if (j != ix2) {
+					if (j != index) {
 						newdns = newdns + s + " ";
 					}
 					j++;
@@ -954,7 +953,7 @@ namespace Kraken_Config {
 
 		public void addBlockedSitesRedirector() {
 			// The path is quoted and uses forward slashes, because it is written into squid.conf.
-			string redir = "\"" + Application.StartupPath.ToString() + "\\redir.exe\"";
+			string redir = "\"" + Application.StartupPath + "\\redir.exe\"";
 			squidConfigCurrent.Tables["squidConfConfig"].Rows[0]["blockedSitesRedirector"] = redir.Replace("\\", "/");
 		}
 
@@ -1202,21 +1201,21 @@ namespace Kraken_Config {
 		public string[] getLogTitles() {
 			string[] titleArray = new string[0];
 			try {
-				DataSet x = new DataSet("log");
+				DataSet logDataSet = new DataSet("log");
 				DataTable log = new DataTable("log");
 				log.Columns.Add("title");
 				log.Columns.Add("message");
 				log.Columns.Add("actionRequired");
-				x.Tables.Add(log);
+				logDataSet.Tables.Add(log);
 				if (logAvailable()) {
 					// FileShare.ReadWrite lets the log be read while the web service has it open.
 					FileStream logReadStream = new FileStream(Application.StartupPath + "\\log.xml", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-					x.ReadXml(logReadStream);
+					logDataSet.ReadXml(logReadStream);
 					logReadStream.Close();
 				}
-				titleArray = new string[x.Tables["log"].Rows.Count];
-				for (int i = x.Tables["log"].Rows.Count - 1; i > -1; i--) {
-					titleArray[i] = x.Tables["log"].Rows[i]["title"].ToString();
+				titleArray = new string[logDataSet.Tables["log"].Rows.Count];
+				for (int i = logDataSet.Tables["log"].Rows.Count - 1; i > -1; i--) {
+					titleArray[i] = logDataSet.Tables["log"].Rows[i]["title"].ToString();
 				}
 			} catch {}
 			return titleArray;
@@ -1281,30 +1280,27 @@ namespace Kraken_Config {
 		}
 
 		public void displayLogEvent(int eID) {
-			DataSet x = new DataSet("log");
+			DataSet logDataSet = new DataSet("log");
 			DataTable log = new DataTable("log");
 			log.Columns.Add("title");
 			log.Columns.Add("message");
 			log.Columns.Add("actionRequired");
 			log.Columns.Add("time");
-			x.Tables.Add(log);
+			logDataSet.Tables.Add(log);
 			if (logAvailable()) {
 				FileStream logReadStream = new FileStream(Application.StartupPath + "\\log.xml", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-				x.ReadXml(logReadStream);
+				logDataSet.ReadXml(logReadStream);
 				logReadStream.Close();
 			}
 			// eID of -1 means no selection, and out-of-range IDs are ignored.
-			if (x.Tables["log"].Rows.Count> eID && eID != -1) {
-				frmViewLog viewer = new frmViewLog(x.Tables["log"].Rows[eID]["title"].ToString(), x.Tables["log"].Rows[eID]["message"].ToString(), x.Tables["log"].Rows[eID]["actionRequired"].ToString(), x.Tables["log"].Rows[eID]["time"].ToString());
+			if (logDataSet.Tables["log"].Rows.Count> eID && eID != -1) {
+				frmViewLog viewer = new frmViewLog(logDataSet.Tables["log"].Rows[eID]["title"].ToString(), logDataSet.Tables["log"].Rows[eID]["message"].ToString(), logDataSet.Tables["log"].Rows[eID]["actionRequired"].ToString(), logDataSet.Tables["log"].Rows[eID]["time"].ToString());
 				viewer.ShowDialog();
 			}
 		}
 
 		public string[] getGroupMembers() {
-			string[] gMembers;
-			string[] empty = new string[0];
-			gMembers = empty;
-			return gMembers;
+			return new string[0];
 		}
 		public bool getWindowsUpdateCacheStatus() {
 			bool result = false;

@@ -89,7 +89,7 @@ using System.Threading;
 			IPHostEntry myHost = Dns.GetHostByName(hostName);
 
 			// Default address is the Windows user name at the machine's host name.
-			txtEmail.Text = Environment.UserName.ToString() + "@" + hostName;
+			txtEmail.Text = Environment.UserName + "@" + hostName;
 
 			// common network settings..
 
@@ -791,7 +791,7 @@ using System.Threading;
 
                 tmpRow = conf.Tables["squidConfLines"].NewRow();
                 tmpRow["line"] = "hierarchy_stoplist cgi-bin ?";
-                this.conf.Tables["SquidConfLines"].Rows.Add(tmpRow);
+                this.conf.Tables["squidConfLines"].Rows.Add(tmpRow);
 
                 order = order + 1;
                 tmpRow = conf.Tables["squidConfAccess"].NewRow();
@@ -804,16 +804,15 @@ using System.Threading;
 
                 tmpRow = conf.Tables["squidConfLines"].NewRow();
                 tmpRow["line"] = "refresh_pattern ^ftp:		1440	20%	10080";
-                this.conf.Tables["SquidConfLines"].Rows.Add(tmpRow);
+                this.conf.Tables["squidConfLines"].Rows.Add(tmpRow);
 
                 tmpRow = conf.Tables["squidConfLines"].NewRow();
-                tmpRow = conf.Tables["squidConfLines"].NewRow();
                 tmpRow["line"] = "refresh_pattern ^gopher:	1440	0%	1440";
-                this.conf.Tables["SquidConfLines"].Rows.Add(tmpRow);
+                this.conf.Tables["squidConfLines"].Rows.Add(tmpRow);
 
                 tmpRow = conf.Tables["squidConfLines"].NewRow();
                 tmpRow["line"] = "refresh_pattern .		0	20%	4320";
-                this.conf.Tables["SquidConfLines"].Rows.Add(tmpRow);
+                this.conf.Tables["squidConfLines"].Rows.Add(tmpRow);
 
                 tmpRow = conf.Tables["squidConfAccess"].NewRow();
                 order = order + 1;
@@ -844,10 +843,10 @@ using System.Threading;
 
                 tmpRow = conf.Tables["squidConfLines"].NewRow();
                 tmpRow["line"] = "coredump_dir c:/squid/var/cache";
-                this.conf.Tables["SquidConfLines"].Rows.Add(tmpRow);
+                this.conf.Tables["squidConfLines"].Rows.Add(tmpRow);
 
                 tmpRow = conf.Tables["squidConfLines"].NewRow();
-                this.conf.Tables["SquidConfLines"].Rows.Add(tmpRow);
+                this.conf.Tables["squidConfLines"].Rows.Add(tmpRow);
 
                 // size comes from the disk spinner. 16 and 256 are the first and second level
                 // subdirectory counts for the ufs cache_dir.
@@ -896,7 +895,7 @@ using System.Threading;
 					StringReader output = new StringReader(p.StandardOutput.ReadToEnd());
 					p.WaitForExit();
 					
-					ArrayList ar = new ArrayList();
+					ArrayList servers = new ArrayList();
 					string strLine;
 					while ((strLine = output.ReadLine()) != null) 
 					{
@@ -906,14 +905,14 @@ using System.Threading;
 							string srv = strLine.Trim();
 
 							temp = srv.Split(' ');
-							ar.Add(temp[temp.Length -1]);
+							servers.Add(temp[temp.Length -1]);
 						}
 					}
 
 					string dnsSrvs = "";
-					foreach(string i in ar)
+					foreach(string server in servers)
 					{
-						dnsSrvs = dnsSrvs + " " + i ;
+						dnsSrvs = dnsSrvs + " " + server ;
 					}
 
 					tmpRow["dns_nameservers"] = dnsSrvs;

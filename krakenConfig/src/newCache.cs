@@ -294,9 +294,7 @@ namespace Kraken_Config {
 				tabControl.SelectedIndex++;
 				pb1.Increment(1);
 				if(tabControl.SelectedIndex == tabControl.TabCount-1){ // last page
-					// validateCacheDir returns true when the path has a space, so true here means
-					// the folder is rejected.
-					if(txtCacheDir.Text == "" || !Directory.Exists(txtCacheDir.Text) || validateCacheDir(txtCacheDir.Text)){
+					if(txtCacheDir.Text == "" || !Directory.Exists(txtCacheDir.Text) || cacheDirHasSpace(txtCacheDir.Text)){
 						// Stepping back also undoes the progress increment, keeping the bar in
 						// step with the page.
 						tabControl.SelectedIndex--;
@@ -398,13 +396,13 @@ namespace Kraken_Config {
 
 		private void cmdShowDirSelector_Click(object sender, System.EventArgs e) {
 			fb1.ShowDialog();
-			txtCacheDir.Text = fb1.SelectedPath.ToString();
+			txtCacheDir.Text = fb1.SelectedPath;
 		}
 
 		/// <summary>
 		/// Returns true when the path contains a space.
 		/// </summary>
-		private bool validateCacheDir(string path) {
+		private bool cacheDirHasSpace(string path) {
 			Regex regex = new Regex(" ");  // matches a space character.
 			return regex.IsMatch(path);
 		}
