@@ -15,7 +15,7 @@ namespace Kraken_Config
 	public class monitor
 	{
 		private DataSet squidConfigCurrent;
-		private bool shutVal;
+		private bool running;
 		private Thread thread;
 		private int lineNo;
 		private string firstLine;
@@ -24,7 +24,7 @@ namespace Kraken_Config
 
 		public monitor()
 		{
-			shutVal = true;
+			running = true;
 			fw = new System.IO.FileSystemWatcher(@"c:\squid\var\logs\", "access.log");
 			fw.EnableRaisingEvents = true;
 
@@ -37,7 +37,7 @@ namespace Kraken_Config
 
 		public void shutdown()
 		{
-			shutVal = false;
+			running = false;
 		}
 
 		private void updateAccess(object o, FileSystemEventArgs e)
@@ -63,13 +63,10 @@ namespace Kraken_Config
 			table.Columns.Add("uri");
 			squidConfigCurrent.Tables.Add(table);
 
-			string tempXML = System.IO.Path.GetTempFileName();
-
 			FileStream kConfigFile;
 			kConfigFile = new FileStream(kConfigXML, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
 			squidConfigCurrent.ReadXml(kConfigFile);
 			kConfigFile.Close();
-			File.Delete(tempXML);
 
 			DataSet log = createLog();
 
@@ -94,13 +91,12 @@ namespace Kraken_Config
 				blockedLog[i] = squidConfigCurrent.Tables["squidConfBlockedList"].Rows[i]["uri"].ToString();
 
 
-			while (shutVal)
+			while (running)
 			{
 				Console.WriteLine("Starting another pass");
 				if (updateFS)
 				{
-					DataTable access = new DataTable();
-					access = checkLogs(blockedLog).Copy();
+					DataTable access = checkLogs(blockedLog);
 					if (access.Rows.Count > 0)
 					{
 						for (int i = 0; i < access.Rows.Count; i++)
@@ -270,7 +266,6 @@ namespace Kraken_Config
 			bool problem = false;
 			IPHostEntry HostEntry = Dns.Resolve("localhost");
 			Console.WriteLine(HostEntry.HostName);
-			String[] aliases = HostEntry.Aliases;
 			IPAddress[] address = HostEntry.AddressList;
 
 			
@@ -325,37 +320,35 @@ namespace Kraken_Config
 						while (line != "")
 						{
 							line = line.Trim();
-							string tmp = line;
-							string[] splitted;
-							splitted = tmp.Split(' ');
+							string[] splitted = line.Split(' ');
 							string[] allVars = new string[3];
 
-							int ii = 0;
+							int field = 0;
 
 							for (int i = 0; i < splitted.Length; i++)
 							{
 								if (splitted[i] != "")
 								{
-									if (ii == 0)
+									if (field == 0)
 									{
 										allVars[0] = splitted[i];
 									}
 									else
 									{
-										if (ii == 1)
+										if (field == 1)
 										{
 											allVars[1] = splitted[i];
 										}
 										else
 										{
-											if (ii == 2)
+											if (field == 2)
 											{
 												allVars[2] = splitted[i];
 											}
 										}
 									}
 
-									ii++;
+									field++;
 								}
 
 							}
@@ -378,12 +371,12 @@ namespace Kraken_Config
 		private DataTable checkLogs(string[] blockedSites)
 		{
 
-			DataTable myTableCopy = new DataTable();
-			myTableCopy.Columns.Add("url");
-			myTableCopy.Columns.Add("domain");
-			myTableCopy.Columns.Add("ip");
-			myTableCopy.Columns.Add("username");
-			myTableCopy.Columns.Add("time");
+			DataTable violations = new DataTable();
+			violations.Columns.Add("url");
+			violations.Columns.Add("domain");
+			violations.Columns.Add("ip");
+			violations.Columns.Add("username");
+			violations.Columns.Add("time");
 			DataRow row;
 
 			string[] line;
@@ -458,7 +451,7 @@ namespace Kraken_Config
 
 						if (warnSite != "")
 						{
-							row = myTableCopy.NewRow();
+							row = violations.NewRow();
 							row["url"] = my_url;
 							row["domain"] = warnSite;
 							row["ip"] = my_client;
@@ -466,7 +459,7 @@ namespace Kraken_Config
 							time = Convert.ToDateTime("1/1/1970 12:00 AM");
 							TimeZone LocalTZone = TimeZone.CurrentTimeZone;
 							row["time"] = Convert.ToString(LocalTZone.ToLocalTime(time.AddSeconds(Convert.ToDouble(my_timestamp))));
-							myTableCopy.Rows.Add(row);
+							violations.Rows.Add(row);
 						}
 						lineNo = lineNo + 1;
 
@@ -488,7 +481,7 @@ namespace Kraken_Config
 
 			}
 			file.Close();
-			return myTableCopy.Copy();
+			return violations.Copy();
 		}
 
 	}

@@ -67,19 +67,19 @@ namespace Kraken_Config {
 					//Remove the first / and get the filename
 					iStartPos=sRequest.IndexOf("/")+1;
 					string sRequestedFile= sRequest.Substring(iStartPos);
-					string[] sRequest2=sRequestedFile.Split('?');
-					sRequestedFile=sRequest2[0];
+					string[] sRequestParts=sRequestedFile.Split('?');
+					sRequestedFile=sRequestParts[0];
 					string sVars="";
-					if (sRequest2.Length>1)
+					if (sRequestParts.Length>1)
 					{
-						for (int i2=1;i2<sRequest2.Length;i2++){
+						for (int i2=1;i2<sRequestParts.Length;i2++){
 							if (sVars=="")
 							{
-								sVars=sVars+sRequest2[i2];
+								sVars=sVars+sRequestParts[i2];
 							}
 							else
 							{
-								sVars=sVars+"?"+sRequest2[i2];
+								sVars=sVars+"?"+sRequestParts[i2];
 							}
 						}
 					}
@@ -87,7 +87,7 @@ namespace Kraken_Config {
 					{
 						sVars="";
 					}
-					string sErrorMessage="";
+					string sStatusCode="";
 
 				
 
@@ -97,32 +97,32 @@ namespace Kraken_Config {
 					switch (sRequestedFile) {
 						case "index.krak":
 							sFormattedMessage=generateIndex();
-							sErrorMessage=" 200 OK";
+							sStatusCode=" 200 OK";
 							break;
 						case "":
 							sFormattedMessage=generateIndex();
-							sErrorMessage=" 200 OK";
+							sStatusCode=" 200 OK";
 							break;
 						case "proxy.pac":
 							sFormattedMessage=generateProxyPac(ref mySocket);
-							sErrorMessage=" 200 OK";
+							sStatusCode=" 200 OK";
 							break;
 						case "info.krak":
 							sFormattedMessage=generateProxyManagerInfo();
-							sErrorMessage=" 200 OK";
+							sStatusCode=" 200 OK";
 							break;
 						case "accessViolation.krak":
 							sFormattedMessage=generateProxyContentViolation(sVars);
-							sErrorMessage=" 200 OK";
+							sStatusCode=" 200 OK";
 							break;
 					
 						default:
 							sFormattedMessage="<H2>404 Error!</H2>"+WebUtility.HtmlEncode(sVars)+"<br />"+WebUtility.HtmlEncode(sRequestedFile);
-							sErrorMessage=" 404 Not Found";
+							sStatusCode=" 404 Not Found";
 							break;
 					}
 					
-					SendHeader(sHttpVersion,sMimeType,sFormattedMessage.Length,sErrorMessage,ref mySocket);
+					SendHeader(sHttpVersion,sMimeType,sFormattedMessage.Length,sStatusCode,ref mySocket);
 					SendToBrowser(sFormattedMessage,ref mySocket);
 
 				}
@@ -143,14 +143,14 @@ namespace Kraken_Config {
 		
 		public string generateIndex() {
 			
-			string autoConfig="<html>\r\n<title>Kraken Config</title><body><h1>Main Menu</h1><ul><li><a href=\"/proxy.pac\">Proxy Auto-Configuration file</a></li><li><a href=\"info.krak\">Proxy Information</a></ul></body></html>";
-			return autoConfig;
+			string page="<html>\r\n<title>Kraken Config</title><body><h1>Main Menu</h1><ul><li><a href=\"/proxy.pac\">Proxy Auto-Configuration file</a></li><li><a href=\"info.krak\">Proxy Information</a></ul></body></html>";
+			return page;
 		}
 
 		public string generateProxyAccessDebug() {
-			string tmp="<html>\r\n<title>Kraken Config</title><body><h1>Proxy Access Debugging</h1>This feature has not yet been fully implemented<br /><a href=\"/index.krak\">Menu</a></body></html>";
+			string page="<html>\r\n<title>Kraken Config</title><body><h1>Proxy Access Debugging</h1>This feature has not yet been fully implemented<br /><a href=\"/index.krak\">Menu</a></body></html>";
 
-			return tmp;
+			return page;
 		}
 
 		public string generateProxyContentViolation(string variables) {
@@ -166,9 +166,9 @@ namespace Kraken_Config {
 					domain=getVar(vars[i]);
 			
 			}
-			string errorURI="<html><title>Kraken Config</title><body><h1>Proxy Content Voilation</h1><p>You have been blocked from accessing this page due to it's content.</p><ul><li>URL: "+WebUtility.HtmlEncode(url)+"</li><li>Blocked domain: "+WebUtility.HtmlEncode(domain)+"</li></ul></body></html>";
+			string page="<html><title>Kraken Config</title><body><h1>Proxy Content Voilation</h1><p>You have been blocked from accessing this page due to it's content.</p><ul><li>URL: "+WebUtility.HtmlEncode(url)+"</li><li>Blocked domain: "+WebUtility.HtmlEncode(domain)+"</li></ul></body></html>";
 			
-			return errorURI;
+			return page;
 		}
 
 		private string getVar(string var) {
@@ -183,7 +183,6 @@ namespace Kraken_Config {
 		public string generateProxyManagerInfo() {
 			IPHostEntry HostEntry = Dns.Resolve("localhost");
 		Console.WriteLine(HostEntry.HostName);
-		String[] aliases = HostEntry.Aliases;
 		IPAddress[] address = HostEntry.AddressList;
 
 
@@ -229,14 +228,14 @@ namespace Kraken_Config {
 		}
 		public string GetMimeType(string sRequestedFile) {
 			string sMIMEType="";
-			string extention="";
+			string extension="";
 
 			sRequestedFile=sRequestedFile.ToLower();
 
 			int iStart=sRequestedFile.IndexOf(".");
 
-			//Get the Extention of the requested file
-			extention=sRequestedFile.Substring(iStart+1);
+			//Get the Extension of the requested file
+			extension=sRequestedFile.Substring(iStart+1);
 
 			//Build the MIME Type string
 
@@ -244,7 +243,7 @@ namespace Kraken_Config {
 			try {
 				foreach(string mimeType in GetTypes) {
 					string [] tmp=mimeType.Split(':');
-					if (tmp[0]==extention)
+					if (tmp[0]==extension)
 						sMIMEType=tmp[1];
 				}
 			}

@@ -25,7 +25,7 @@ namespace Kraken_Config
             try
             {
                 string inputString = "";
-                string[] inputString1;
+                string[] inputFields;
                 string configFile = Application.StartupPath + "\\krakenConfig.xml";
 
                 DataSet squidConfig = new DataSet("squidConfigMain");
@@ -35,8 +35,6 @@ namespace Kraken_Config
 
                 squidConfig.Tables.Add(squidConfBlockedList);
 
-                string tempFile = Path.GetTempFileName();
-
                 // FileShare.ReadWrite lets other processes keep the settings file open for reading
                 // or writing while it is loaded.
                 FileStream fs = new FileStream(configFile, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite);
@@ -45,7 +43,6 @@ namespace Kraken_Config
                 // restart.
                 squidConfig.ReadXml(fs);
                 fs.Close();
-                File.Delete(tempFile);
 
                 bool blocked;
                 Regex rx;
@@ -59,7 +56,7 @@ namespace Kraken_Config
                     inputString = Console.ReadLine();
                     // Only the first space-separated field, the address, is used. Any other fields
                     // are dropped.
-                    inputString1 = inputString.Split(' ');
+                    inputFields = inputString.Split(' ');
                     blocked = false;
 
                     for (int i = 0; i < squidConfig.Tables["squidConfBlockedList"].Rows.Count; i++)
@@ -69,13 +66,13 @@ namespace Kraken_Config
                         {
                             // The entry is a name, not a pattern: its dots match only dots.
                             rx = new Regex("([.|/]" + Regex.Escape(squidConfig.Tables["squidConfBlockedList"].Rows[i]["uri"].ToString().ToLower()) + ")");
-                            if (rx.IsMatch(inputString1[0].ToLower()))
+                            if (rx.IsMatch(inputFields[0].ToLower()))
                             {
                                 blocked = true;
                                 // No break, so when several entries match, the last one is
                                 // reported.
                                 blockedDomain = squidConfig.Tables["squidConfBlockedList"].Rows[i]["uri"].ToString();
-                                blockedUrl = inputString1[0];
+                                blockedUrl = inputFields[0];
                             }
                         }   
                     }
@@ -87,7 +84,7 @@ namespace Kraken_Config
                     }
                     else
                     {
-                        Console.WriteLine(inputString1[0]);
+                        Console.WriteLine(inputFields[0]);
                     }
                 }
 
